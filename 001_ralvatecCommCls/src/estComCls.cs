@@ -1588,7 +1588,7 @@ namespace ralvatecCommCls
         //  typ   = 1(View_最新)、2(View_最古)
         //          3(GetNext_最新)、4(GetNext_最古)、100(その他)
         //
-        private Boolean getProjHist( string projid, int kind, int typ, int nadd )
+        public Boolean getProjHist( string projid, int kind, int typ, int nadd )
         {
             string strSql;
             DataTable dt;

@@ -128,7 +128,7 @@ namespace obmeVan
 		protected override void Render(HtmlTextWriter w)
 		{
 			// The button markup is written first, so the script that follows can look the button
-			// up by UniqueID.
+			// up by ClientID, the id it renders.
 			base.Render(w);
 
 			StringBuilder html = new StringBuilder();
@@ -169,13 +169,13 @@ namespace obmeVan
 			html.Append("<script language=\"javascript\">");
 			//既存onclickイベントの退避
 			html.Append("document.getElementById(\"");
-			html.Append(this.UniqueID);
+			html.Append(this.ClientID);
 			html.Append("\").OriginalOnClick=document.getElementById(\"");
-			html.Append(this.UniqueID);
+			html.Append(this.ClientID);
 			html.Append("\").onclick;");
 			//既存onclickイベントの書き換え
 			html.Append("document.getElementById(\"");
-			html.Append(this.UniqueID);
+			html.Append(this.ClientID);
 			// Order: clear footer message, BeforeOnClick, original onclick, AfterOnClick, clear
 			// form. Each snippet must end with a semicolon, or the joined text will not parse.
 			html.Append("\").onclick=new Function(document.getElementById(\"");
