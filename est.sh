@@ -69,6 +69,35 @@ case "${1:-}" in
         trap stop EXIT
         (cd tests/estTests/site/bin && mono estTests.exe)
         ;;
+    start)
+        install mono-complete postgresql mono-fastcgi-server4 nginx-light
+        build
+        stop
+        database example/rows.sql
+        standin
+        nohup fastcgi-mono-server4 --applications=/:"$TOP/example" --socket=tcp:127.0.0.1:9089 \
+            >$RUN/fastcgi.log 2>&1 &
+        cat >$RUN/nginx.conf <<CONF
+pid $RUN/nginx.pid;
+error_log $RUN/nginx.log;
+events {}
+http {
+    access_log off;
+    server {
+        listen 127.0.0.1:$SITE_PORT;
+        location = / { return 302 /Default.htm; }
+        location / {
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param SCRIPT_FILENAME $TOP/example\$fastcgi_script_name;
+            fastcgi_param PATH_INFO "";
+            fastcgi_pass 127.0.0.1:9089;
+        }
+    }
+}
+CONF
+        nginx -e $RUN/nginx.log -c $RUN/nginx.conf
+        echo "The example site: http://127.0.0.1:$SITE_PORT/ (users in example/rows.sql)"
+        ;;
     *)
         echo "usage: bash est.sh test|start" >&2
         exit 2

@@ -1,0 +1,1 @@
+<%@ Application Inherits="example.Global" Language="C#" %>
