@@ -64,7 +64,7 @@ case "${1:-}" in
         install mono-complete postgresql
         build
         stop
-        database
+        database tests/estTests/rows.sql
         standin
         trap stop EXIT
         (cd tests/estTests/site/bin && mono estTests.exe)
