@@ -25,8 +25,8 @@ namespace SqlServerStandIn
         private const int DN_MORE = 0x01, DN_ERROR = 0x02, DN_COUNT = 0x10, DN_ATTN = 0x20;
         private const int CMD_SELECT = 0xC1, CMD_OTHER = 0xC3;
         // data types
-        private const byte TY_INTN = 0x26, TY_BITN = 0x68, TY_DECN = 0x6A, TY_NUMN = 0x6C, TY_FLTN = 0x6D, TY_DATETIMN = 0x6F;
-        private const byte TY_NTEXT = 0x63, TY_TEXT = 0x23, TY_VARCHAR = 0xA7, TY_CHAR = 0xAF, TY_NVARCHAR = 0xE7, TY_NCHAR = 0xEF;
+        private const byte TY_INTN = 0x26, TY_DECN = 0x6A, TY_NUMN = 0x6C, TY_FLTN = 0x6D, TY_DATETIMN = 0x6F;
+        private const byte TY_NTEXT = 0x63, TY_VARCHAR = 0xA7, TY_NVARCHAR = 0xE7;
         // Japanese_CI_AS: LCID 0x0411 (code page 932), case, kana and width insensitive
         private static readonly byte[] COLLATION = { 0x11, 0x04, 0xD0, 0x00, 0x00 };
         private static readonly DateTime BASE_DATE = new DateTime( 1900, 1, 1 );
@@ -382,10 +382,6 @@ namespace SqlServerStandIn
                     types[ii] = TY_FLTN;
                     w.Write( new byte[] { TY_FLTN, 8 } );
                     }
-                else if( t == typeof( bool ) ) {
-                    types[ii] = TY_BITN;
-                    w.Write( new byte[] { TY_BITN, 1 } );
-                    }
                 else if( t == typeof( DateTime ) ) {
                     types[ii] = TY_DATETIMN;
                     w.Write( new byte[] { TY_DATETIMN, 8 } );
@@ -444,11 +440,6 @@ namespace SqlServerStandIn
                     if( !bNull )
                         w.Write( Convert.ToDouble( val ) );
                     break;
-                case TY_BITN:
-                    w.Write( (byte)( bNull ? 0 : 1 ) );
-                    if( !bNull )
-                        w.Write( (byte)( (bool)val ? 1 : 0 ) );
-                    break;
                 case TY_DATETIMN:
                     w.Write( (byte)( bNull ? 0 : 8 ) );
                     if( bNull )
@@ -482,8 +473,6 @@ namespace SqlServerStandIn
             int len;
             switch( type ) {
                 case TY_INTN:
-                case TY_FLTN:
-                case TY_BITN:
                 case TY_DATETIMN:
                     p_pos++; /* max length */
                     len = p_msg[p_pos++];
@@ -491,17 +480,10 @@ namespace SqlServerStandIn
                         return( null );
                     p_pos += len;
                     int at = p_pos - len;
-                    if( type == TY_FLTN )
-                        return( len == 4 ? (double)BitConverter.ToSingle( p_msg, at ) : BitConverter.ToDouble( p_msg, at ) );
                     if( type == TY_DATETIMN )
-                        return( len == 4
-                            ? BASE_DATE.AddDays( BitConverter.ToUInt16( p_msg, at ) ).AddMinutes( BitConverter.ToUInt16( p_msg, at + 2 ) )
-                            : BASE_DATE.AddDays( BitConverter.ToInt32( p_msg, at ) ).AddMilliseconds( Math.Round( BitConverter.ToUInt32( p_msg, at + 4 ) / 0.3 ) ) );
-                    if( type == TY_BITN )
-                        return( p_msg[at] != 0 );
-                    return( len == 1 ? p_msg[at] : len == 2 ? BitConverter.ToInt16( p_msg, at ) : len == 4 ? BitConverter.ToInt32( p_msg, at ) : (object)BitConverter.ToInt64( p_msg, at ) );
-                case TY_DECN:
-                case TY_NUMN:
+                        return( BASE_DATE.AddDays( BitConverter.ToInt32( p_msg, at ) ).AddMilliseconds( Math.Round( BitConverter.ToUInt32( p_msg, at + 4 ) / 0.3 ) ) );
+                    return( len == 4 ? BitConverter.ToInt32( p_msg, at ) : (object)BitConverter.ToInt64( p_msg, at ) );
+                case TY_NUMN: /* SqlDbType.Decimal */
                     byte scale = p_msg[p_pos + 2];
                     p_pos += 3;
                     len = p_msg[p_pos++];
@@ -514,15 +496,12 @@ namespace SqlServerStandIn
                     p_pos += len;
                     return( dec );
                 case TY_NVARCHAR:
-                case TY_NCHAR:
                 case TY_VARCHAR:
-                case TY_CHAR:
-                case TY_NTEXT:
-                case TY_TEXT:
-                    bool bLong = type == TY_NTEXT || type == TY_TEXT;
+                case TY_NTEXT: /* a statement of over 4000 characters */
+                    bool bLong = type == TY_NTEXT;
                     int max = bLong ? BitConverter.ToInt32( p_msg, p_pos ) : U16();
                     p_pos += ( bLong ? 4 : 0 ) + 5; /* collation */
-                    Encoding enc = ( type == TY_NVARCHAR || type == TY_NCHAR || type == TY_NTEXT ) ? Encoding.Unicode : p_enc932;
+                    Encoding enc = type == TY_VARCHAR ? p_enc932 : Encoding.Unicode;
                     byte[] data;
                     if( max == 0xFFFF && !bLong ) {
                         data = ReadPlp();

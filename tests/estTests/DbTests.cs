@@ -105,6 +105,15 @@ namespace estTests
                 Assert.Equal( 0, c.DelItem( "CPROJID = @CPROJID and NKIND = 2" ) );
                 Assert.Equal( 1, c.intUpNum );
                 Assert.False( c.chkExist( "TPROJHST", "CPROJID = 'Q' and NKIND = 2" ) );
+
+                c.strTbName = "MDIV";
+                c.initItem();
+                c.setItem( "NDID", "9" );
+                c.setItem( "NVAL", "1" );
+                c.setItem( "CNAME", "係数" );
+                c.setItem( "NCOEF", "1.250" );
+                Assert.Equal( 0, c.InsItem() );
+                Assert.Equal( 1.25m, c.ScalarSQL( "select NCOEF from MDIV where NDID = 9" ) );
                 } );
         }
 
