@@ -8,7 +8,7 @@ TOP=$(pwd)
 RUN=/tmp/est-run
 STANDIN_PORT=${STANDIN_PORT:-1433}
 SITE_PORT=${SITE_PORT:-8089}
-export STANDIN_PORT MONO_IOMAP=all
+export STANDIN_PORT
 
 # Debian's packages that are not there yet, after one apt-get update
 install() {

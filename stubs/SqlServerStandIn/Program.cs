@@ -25,7 +25,7 @@ namespace SqlServerStandIn
             Console.WriteLine( "SqlServerStandIn listening on 127.0.0.1:" + strPort );
             while( true ) {
                 TcpClient client = listener.AcceptTcpClient();
-                Task.Run( () => new TdsSession( client, strPg ).Run() );
+                Task.Run( () => new TdsConnection( client, strPg ).Run() );
                 }
         }
     }

@@ -14,7 +14,7 @@ using NpgsqlTypes;
 
 namespace SqlServerStandIn
 {
-    public class TdsSession
+    public class TdsConnection
     {
         // packet types
         private const byte PT_BATCH = 1, PT_RPC = 3, PT_REPLY = 4, PT_ATTN = 6, PT_TRAN = 14, PT_LOGIN = 16, PT_PRELOGIN = 18;
@@ -47,7 +47,7 @@ namespace SqlServerStandIn
         private byte[] p_msg;
         private int p_pos;
 
-        public TdsSession( TcpClient client, string strPg )
+        public TdsConnection( TcpClient client, string strPg )
         {
             p_client = client;
             p_net = client.GetStream();
