@@ -176,7 +176,7 @@ namespace obmeVan
 			//既存onclickイベントの書き換え
 			html.Append("document.getElementById(\"");
 			html.Append(this.ClientID);
-			// Order: clear footer message, BeforeOnClick, original onclick, AfterOnClick, clear
+			// Order: clear footer message, BeforeOnClick, original onclick (if any), AfterOnClick, clear
 			// form. Each snippet must end with a semicolon, or the joined text will not parse.
 			html.Append("\").onclick=new Function(document.getElementById(\"");
 			html.Append(this.UniqueID);
@@ -187,7 +187,7 @@ namespace obmeVan
 				html.Append("_clrFooterMsg\").value+document.getElementById(\"");
 				html.Append(this.UniqueID);
 			}
-			html.Append("_BeforeClick\").value+\"this.OriginalOnClick();\"");
+			html.Append("_BeforeClick\").value+\"this.OriginalOnClick&&this.OriginalOnClick();\"");
 			html.Append("+document.getElementById(\"");
 			html.Append(this.UniqueID);
 			html.Append("_AfterClick\").value");

@@ -170,7 +170,7 @@ namespace estTests
             Assert.Contains( "<input type=\"hidden\" id=\"btn_BeforeClick\" value=\"if(a&lt;b)x();\"/>", strBody );
             Assert.Contains( "document.getElementById(\"btn\").OriginalOnClick=document.getElementById(\"btn\").onclick;" +
                 "document.getElementById(\"btn\").onclick=new Function(document.getElementById(\"btn_clrFooterMsg\").value" +
-                "+document.getElementById(\"btn_BeforeClick\").value+\"this.OriginalOnClick();\"" +
+                "+document.getElementById(\"btn_BeforeClick\").value+\"this.OriginalOnClick&&this.OriginalOnClick();\"" +
                 "+document.getElementById(\"btn_AfterClick\").value+document.getElementById(\"btn_clrForm\").value);", strBody );
             Assert.Contains( "id=\"btn_clrFooterMsg\" value=\"clrFooterMsg();\"", strBody );
             Assert.Contains( "id=\"btn_clrForm\" value=\"clrForm();\"", strBody );
