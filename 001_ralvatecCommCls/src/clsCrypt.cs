@@ -17,7 +17,18 @@ namespace ralvatecCommCls
             g_Md5 = new MD5CryptoServiceProvider();
             p_key = key;
 
-            g_tDes.Key = CnvToFixSizeBytes(key, g_tDes.Key.Length, 0);
+            byte[] byteKey = CnvToFixSizeBytes(key, g_tDes.Key.Length, 0);
+            // A key whose characters repeat every 8 (a key of 1, 2, 4 or 8 characters) gives three equal
+            // DES keys, which TripleDES refuses as weak: then the second and third are shifted by 2 and 4,
+            // as DES leaves out each byte's lowest bit.
+            if (TripleDES.IsWeakKey(byteKey))
+            {
+                for (int cnt = 8; cnt < byteKey.Length; cnt++)
+                {
+                    byteKey[cnt] += (byte)(cnt / 8 * 2);
+                }
+            }
+            g_tDes.Key = byteKey;
             g_tDes.IV = CnvToFixSizeBytes(key, g_tDes.IV.Length, 1);
         }
 

@@ -160,7 +160,7 @@ namespace ralvatecCommCls
                         p_strErr = "既に使用されているため削除できません。";
                     else
                         p_strErr = "参照先が既に削除されています。";
-                    p_intErrKind = EK_REF;
+                    p_intErrKind = ( ToInt( g_sess["EditMode"] ) == 3 ) ? EK_USE : EK_REF;
                     break;
                 default:
                     p_strErr = "予期せぬエラーです。\r\n（" + errNo + ":" + p_strSysErr + ")";
@@ -649,9 +649,11 @@ namespace ralvatecCommCls
                 }
             catch( SqlException err ) {
                 setErrStr( err, null );
+                bret = false;
                 }
             catch ( Exception err ) {
                 setErrStr( err, null );
+                bret = false;
                 }
             return(bret);
         }
@@ -1677,12 +1679,10 @@ namespace ralvatecCommCls
                     p_lastLogin = dr["DLOGIN"];
                     p_lastProjid = dr["CLASTPID"].ToString();
                     string encodPswd;
-                    if( pswd.Length == 32 )
-                        encodPswd = pswd.ToLower();
-                    else
-                        encodPswd = cCrypt.Md5EncodeStr( pswd );
+                    encodPswd = cCrypt.Md5EncodeStr( pswd );
                     if( ckpswd ) {
-                        if( p_pswd == pswd || p_pswd == encodPswd ) {
+                        /* a stored value of 32 characters is an MD5 hash: only the hash of the password matches it */
+                        if( ( p_pswd == pswd && p_pswd.Length != 32 ) || p_pswd == encodPswd ) {
                             p_pswd = pswd; /* use plain pass from now on */
                             p_intErrNo = 0;
                             bRet = true;

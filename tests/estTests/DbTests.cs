@@ -54,7 +54,9 @@ namespace estTests
                 Assert.Equal( 2, c.intErrNo );
                 Assert.Equal( "パスワードが一致しません。", c.strErr );
                 Assert.True( c.GetUserInfo( cmd, "u2", "pw2" ) );
-                Assert.True( c.GetUserInfo( cmd, "u2", "D73EFD0695871B6B31571D93CDE99AF1" ) );
+                Assert.False( c.GetUserInfo( cmd, "u2", "D73EFD0695871B6B31571D93CDE99AF1" ) );
+                Assert.False( c.GetUserInfo( cmd, "u2", "d73efd0695871b6b31571d93cde99af1" ) );
+                Assert.Equal( 2, c.intErrNo );
                 Assert.False( c.GetUserInfo( cmd, "u1" ) );
                 Assert.Equal( "一郎", c.UserName );
                 } ) );
@@ -170,7 +172,7 @@ namespace estTests
                 p.Session[estC.SES_EDITMODE] = estC.DB_DEL;
                 Assert.Equal( 547, c.DelItem( "CPROJID = 'P1'" ) );
                 Assert.Equal( "既に使用されているため削除できません。", c.strErr );
-                Assert.Equal( estComCls.EK_REF, c.intErrKind );
+                Assert.Equal( estComCls.EK_USE, c.intErrKind );
 
                 c.strTbName = "TPROJHST";
                 c.setItem( "CPROJID", "ZZ" );

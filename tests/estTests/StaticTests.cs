@@ -82,6 +82,8 @@ namespace estTests
             Assert.Equal( 16, enc.Length );
             Assert.Equal( "見積もり", crypt.DesDecode( enc ) );
             Assert.NotEqual( enc, new clsCrypt( "別の鍵2026" ).DesEncode( "見積もり" ) );
+            clsCrypt crypt8 = new clsCrypt( "abcdefgh" );
+            Assert.Equal( "見積もり", crypt8.DesDecode( crypt8.DesEncode( "見積もり" ) ) );
             Assert.Equal( "ce1473cf80c6b3fda8e3dfc006adc315", crypt.Md5EncodeStr( "abc" ) );
             Assert.Equal( "", crypt.Md5EncodeStr( "" ) );
         }
