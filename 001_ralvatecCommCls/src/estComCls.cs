@@ -156,11 +156,14 @@ namespace ralvatecCommCls
                     p_intErrKind = MT_ERR;
                     break;
                 case 547:  /* 削除不可エラー(外部キー制約) */
-                    if( ToInt( g_sess["EditMode"] ) == 3 )
+                    if( ToInt( g_sess["EditMode"] ) == 3 ) {
                         p_strErr = "既に使用されているため削除できません。";
-                    else
+                        p_intErrKind = EK_USE;
+                        }
+                    else {
                         p_strErr = "参照先が既に削除されています。";
-                    p_intErrKind = ( ToInt( g_sess["EditMode"] ) == 3 ) ? EK_USE : EK_REF;
+                        p_intErrKind = EK_REF;
+                        }
                     break;
                 default:
                     p_strErr = "予期せぬエラーです。\r\n（" + errNo + ":" + p_strSysErr + ")";
