@@ -34,7 +34,7 @@ database() {
     runuser -u postgres -- dropdb --if-exists --force est
     runuser -u postgres -- createdb -O est est
     local f
-    for f in 001_ralvatecCommCls/sql/schema.sql "$@"; do
+    for f in ralvatecCommCls/sql/schema.sql "$@"; do
         PGPASSWORD=est psql -h 127.0.0.1 -U est -d est -q -v ON_ERROR_STOP=1 -f "$f"
     done
 }

@@ -1,6 +1,6 @@
 // SqlServerStandIn: a stand-in for SQL Server, not SQL Server. SQL Server cannot be had here, so this small
 // server speaks the server side of TDS 7.4 as far as Mono's SqlClient uses it for ralvatecCommCls, and hands
-// each statement on to PostgreSQL (the schema in 001_ralvatecCommCls/sql). One TDS connection is one
+// each statement on to PostgreSQL (the schema in ralvatecCommCls/sql). One TDS connection is one
 // PostgreSQL connection.
 //   usage: SqlServerStandIn [port] [postgres connection string]
 //   (or STANDIN_PORT and STANDIN_PG; defaults 1433 and the README's database)
