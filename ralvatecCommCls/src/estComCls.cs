@@ -151,12 +151,12 @@ namespace ralvatecCommCls
         {
             switch( errNo )
             {
-                case 2627: /* 重複エラー */
+                case estC.DBER_DUP: /* 重複エラー */
                     p_strErr = "既に登録されています。";
-                    p_intErrKind = MT_ERR;
+                    p_intErrKind = EK_DUP;
                     break;
-                case 547:  /* 削除不可エラー(外部キー制約) */
-                    if( ToInt( g_sess["EditMode"] ) == 3 ) {
+                case estC.DBER_REF: /* 削除不可エラー(外部キー制約) */
+                    if( ToInt( g_sess["EditMode"] ) == estC.ED_DEL ) {
                         p_strErr = "既に使用されているため削除できません。";
                         p_intErrKind = EK_USE;
                         }
@@ -218,17 +218,17 @@ namespace ralvatecCommCls
                     DataRow dr = tb.Rows[ii];
                     switch( ToInt(dr["NCONFKEY"]) )
                     {
-                        case 11: /* hourofmonth */
+                        case estC.SK_HMONTH: /* hourofmonth */
                             p_HofMonth = ToInt(dr["NINT"]);
                             break;
-                        case 12: /* 該当工数取込制限 */
+                        case estC.SK_INDCOST: /* 該当工数取込制限 */
                             p_IndCost = CtoB(dr["CFLG"]);
                             break;
-                        case 13: /* 該当見積取込制限 */
+                        case estC.SK_INDEST: /* 該当見積取込制限 */
                             p_IndEst = CtoB(dr["CFLG"]);
                             break;
-                        case 20: /* プロジェクト評価率 */
-                            p_ProfitRate = ToStr( dr["NINT"],1);
+                        case estC.SK_PRPFITRATE: /* プロジェクト評価率 */
+                            p_ProfitRate = ToStr( dr["NINT"],estC.CNV_INT);
                             break;
                         default:
                             break;
@@ -254,10 +254,10 @@ namespace ralvatecCommCls
             string strFmt = "G";
             switch( typ )
             {
-                case 2:
+                case estC.CNV_INT_C:
                     strFmt = "#,##0";
                     break;
-                case 3:
+                case estC.CNV_INT_M:
                     strFmt = "#,##0";
                     break;
                 default:
@@ -271,13 +271,13 @@ namespace ralvatecCommCls
             string strFmt = "G";
             switch( typ )
             {
-                case 2:
+                case estC.CNV_INT_C:
                     strFmt = "#,##0";
                     break;
-                case 3:
+                case estC.CNV_INT_M:
                     strFmt = "#,##0";
                     break;
-                case 4:
+                case estC.CNV_DBL_2:
                     strFmt = "0.##";
                     break;
                 default:
@@ -292,7 +292,7 @@ namespace ralvatecCommCls
             string strBuf = "";
             switch( typ )
             {
-                case 4:
+                case estC.CNV_DBL_2:
                     strBuf = ToStr( Convert.ToDouble(objData), typ );
                     break;
                 default:
@@ -927,7 +927,7 @@ namespace ralvatecCommCls
             SqlDbType ss;
             switch( strClm[0] ) {
                 case 'D':
-                    if (kind == 2) {
+                    if (kind == estC.DB_UP) {
                         ss = SqlDbType.VarChar;
                     } else {
                         ss = SqlDbType.DateTime;
@@ -1017,7 +1017,7 @@ namespace ralvatecCommCls
                 strSql_Head += strBuf;
                 strSql_Buf = "@" + strBuf;
                 strSql_Body += strSql_Buf;
-                SqlDbType ss = getDbtype( strBuf, iEnm.Value, 1 );
+                SqlDbType ss = getDbtype( strBuf, iEnm.Value, estC.DB_INS );
                 sqlCmd.Parameters.Add( strSql_Buf, ss );
                 }
             strSql_Head += ") values " + strSql_Body + ")";
@@ -1134,7 +1134,7 @@ namespace ralvatecCommCls
                     }
                 strSql_Buf = "@" + strBuf;
                 strSql_Head += strBuf + " = " + strSql_Buf;
-                SqlDbType ss = getDbtype( strBuf, iEnm.Value, 2 );
+                SqlDbType ss = getDbtype( strBuf, iEnm.Value, estC.DB_UP );
                 sqlCmd.Parameters.Add( strSql_Buf, ss );
                 }
             strSql_Head += " where " + strWhere;
@@ -1202,7 +1202,7 @@ namespace ralvatecCommCls
                 /* Hashtableに大文字は存在しないはず... KeyにPropが使えないから */
                 strBuf = iEnm.Key.ToString(); /* CLmName */
                 strSql_Buf = "@" + strBuf;
-                SqlDbType ss = getDbtype( strBuf.ToUpper(), iEnm.Value, 3 );
+                SqlDbType ss = getDbtype( strBuf.ToUpper(), iEnm.Value, estC.DB_DEL );
                 sqlCmd.Parameters.Add( strSql_Buf, ss );
                 }
             strSql_Head += " where " + strWhere;
@@ -1234,23 +1234,23 @@ namespace ralvatecCommCls
         public int UpItemEx( SqlCommand sqlCmd, string strWhere, string strNullDelItemName )
         {
             int ires = 0;
-            int iTyp = 2; /* def:upItem */
+            int iTyp = estC.DB_UP; /* def:upItem */
             
             if( strNullDelItemName != null ){
                 if( IsNull( p_Items[strNullDelItemName] ) ) {
-                    iTyp = 3;
+                    iTyp = estC.DB_DEL;
                     }
                 }
             
-            if( iTyp == 2 ) {
+            if( iTyp == estC.DB_UP ) {
                 ires = UpItem( sqlCmd, strWhere );
                 if( ires == 0 && intUpNum == 0 )
-                    iTyp = 1; /* retype:insert */
+                    iTyp = estC.DB_INS; /* retype:insert */
                 }
             if( ires == 0 ) {
-                if( iTyp == 1 ) {
+                if( iTyp == estC.DB_INS ) {
                     ires = InsItem( sqlCmd ); /* upItem miss then insItem(1) */
-                    } else if( iTyp == 3 ) {
+                    } else if( iTyp == estC.DB_DEL ) {
                     ires = DelItem( sqlCmd, strWhere ); /* upItem null then delItem(1) */
                     }
                 }
@@ -1426,7 +1426,7 @@ namespace ralvatecCommCls
         {
             string strTarg;
 
-            if( ( chkComp( 128 ) ) )
+            if( ( chkComp( estC.UL_ROOT ) ) )
                 strTarg = null;
             else
                 strTarg = g_sess["UserGrp"].ToString();
@@ -1741,13 +1741,13 @@ namespace ralvatecCommCls
         {
             string strBuf;
             switch( msgTyp ) {
-                case 3: /* info=green */
+                case MT_INF: /* info=green */
                     strBuf = "foot_info";
                     break;
-                case 1: /* error=red */
+                case MT_ERR: /* error=red */
                     strBuf = "foot_err";
                     break;
-                case 2: /* warn=red */
+                case MT_WARN: /* warn=red */
                     strBuf = "foot_warn";
                     break;
                 default: /* normal=black */
@@ -1794,15 +1794,15 @@ namespace ralvatecCommCls
             string fgColor;
             string bgColor;
             switch( msgTyp ) {
-                case 1: /* error=red */
+                case MT_ERR: /* error=red */
                     fgColor = "Red";
                     bgColor = "Yellow";
                     break;
-                case 3: /* info=green */
+                case MT_INF: /* info=green */
                     fgColor = "Green";
                     bgColor = "#FFFFCC";
                     break;
-                case 2: /* warn=red */
+                case MT_WARN: /* warn=red */
                     fgColor = "Purple";
                     bgColor = "#FFFFCC";
                     break;
@@ -1820,7 +1820,7 @@ namespace ralvatecCommCls
 
             pg.ClientScript.RegisterStartupScript( pg.GetType(), KEY_FOOTERMSG, strUser );
 
-            g_sess["FooterMsgType"] = 0;
+            g_sess["FooterMsgType"] = MT_NON;
             g_sess[KEY_FOOTERMSG] = "";
         }
 
@@ -1829,7 +1829,7 @@ namespace ralvatecCommCls
         //
         public void FooterMsg()
         {
-            FooterMsg( g_page, p_strErr, 1 );
+            FooterMsg( g_page, p_strErr, MT_ERR );
         }
         public void FooterMsg( SqlException ex )
         {
