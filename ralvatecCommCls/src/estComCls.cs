@@ -712,10 +712,10 @@ namespace ralvatecCommCls
             Boolean bRet;
 
             try {
-                int ii = ToInt( strIn );
+                ToInt( strIn );
                 bRet = true;
                 }
-            catch( System.Exception ex ) {
+            catch( System.Exception ) {
                 bRet = false;
                 }
             return( bRet );
@@ -729,10 +729,10 @@ namespace ralvatecCommCls
             Boolean bRet;
 
             try {
-                double dd = ToDouble( strIn );
+                ToDouble( strIn );
                 bRet = true;
                 }
-            catch( System.Exception ex ) {
+            catch( System.Exception ) {
                 bRet = false;
                 }
             return( bRet );
@@ -752,7 +752,7 @@ namespace ralvatecCommCls
                 else
                     bRet = false;
                 }
-            catch( System.Exception ex ) {
+            catch( System.Exception ) {
                 bRet = false;
                 }
             return( bRet );
@@ -1114,7 +1114,7 @@ namespace ralvatecCommCls
         public int UpItem( SqlCommand sqlCmd, string strWhere )
         {
             IDictionaryEnumerator iEnm = p_Items.GetEnumerator();
-            string strSql_Buf, strSql_Head, strSql_Body;
+            string strSql_Buf, strSql_Head;
             string strBuf;
             Boolean bFst = true;
             int ires = 0;
@@ -1122,7 +1122,6 @@ namespace ralvatecCommCls
             /* SQLコマンド体を組み込みこむ。*/
             sqlCmd.Parameters.Clear();
             strSql_Head = "update " + p_strTbName + " set ";
-            strSql_Body = "(";
             while( iEnm.MoveNext() ) {
                 /* Hashtableに大文字は存在しないはず... KeyにPropが使えないから */
                 strBuf = iEnm.Key.ToString().ToUpper(); /* CLmName */
