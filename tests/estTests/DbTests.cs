@@ -7,7 +7,7 @@ using Xunit;
 
 namespace estTests
 {
-    // J2-J11: estComCls on the database, through SqlClient and the stand-in
+    // estComCls on the database, through SqlClient and the stand-in
     public class DbTests
     {
         private static string[] Texts( DropDownList cmb )
@@ -26,7 +26,7 @@ namespace estTests
                 }
         }
 
-        // J2
+        // logging in
         [Fact]
         public void LogInFillsTheUserAndStampsDLOGIN()
         {
@@ -62,7 +62,7 @@ namespace estTests
                 } ) );
         }
 
-        // J3
+        // the settings from MCONFIG
         [Fact]
         public void LdConfigReadsMCONFIG()
         {
@@ -75,7 +75,7 @@ namespace estTests
                 } );
         }
 
-        // J4
+        // writing rows through the item list
         [Fact]
         public void ItemsInsertUpdateDelete()
         {
@@ -191,7 +191,7 @@ namespace estTests
                 } );
         }
 
-        // J5
+        // running SQL
         [Fact]
         public void RunsSqlAndKeepsTheLastInTheSession()
         {
@@ -227,7 +227,7 @@ namespace estTests
                 } );
         }
 
-        // J6
+        // the master drop-downs
         [Fact]
         public void FillsMasterDropDowns()
         {
@@ -254,7 +254,7 @@ namespace estTests
                 } );
         }
 
-        // J7
+        // the group drop-down
         [Fact]
         public void GroupDropDownFollowsTheTree()
         {
@@ -285,7 +285,7 @@ namespace estTests
                 }, 13 | estC.UL_ROOT, "G1" );
         }
 
-        // J8
+        // the project drop-down and chkParent
         [Fact]
         public void ProjectDropDownAndParentCheck()
         {
@@ -306,7 +306,7 @@ namespace estTests
                 } );
         }
 
-        // J9
+        // a project being edited
         [Fact]
         public void ChkEditingNamesWhoAndSince()
         {
@@ -317,7 +317,7 @@ namespace estTests
                 } );
         }
 
-        // J10
+        // a project's scale
         [Fact]
         public void GetProjScaleSumsTheProject()
         {
@@ -332,7 +332,7 @@ namespace estTests
                 } );
         }
 
-        // J11
+        // a project's history
         [Fact]
         public void GetProjHistReadsLatestOldestOrNumbered()
         {

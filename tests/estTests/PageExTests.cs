@@ -2,7 +2,7 @@ using Xunit;
 
 namespace estTests
 {
-    // J1: PageEx guards a page
+    // PageEx guards a page
     public class PageExTests
     {
         [Fact]

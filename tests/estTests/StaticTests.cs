@@ -6,7 +6,7 @@ using Xunit;
 
 namespace estTests
 {
-    // J14, J17: estComCls's conversions and clsCrypt, called as a page calls them
+    // estComCls's conversions and clsCrypt, called as a page calls them
     public class StaticTests
     {
         [Fact]
@@ -73,7 +73,7 @@ namespace estTests
             Assert.True( estComCls.IsValidDT( dt ) );
         }
 
-        // J17
+        // clsCrypt
         [Fact]
         public void CryptEncodesDecodesAndHashes()
         {

@@ -8,10 +8,10 @@ using Xunit;
 
 namespace estTests
 {
-    // J12, J13, J15, J16, J18, J20: what estComCls and the controls do on a page
+    // What estComCls and the controls do on a page
     public class WebTests
     {
-        // J12
+        // footer messages
         [Fact]
         public void FooterMsgWritesIntoTheFooterFrame()
         {
@@ -55,7 +55,7 @@ namespace estTests
                 } );
         }
 
-        // J13
+        // input checks
         [Fact]
         public void ChkStrParaFlagsAndMessages()
         {
@@ -99,7 +99,7 @@ namespace estTests
                 } );
         }
 
-        // J15
+        // rights
         [Fact]
         public void ChkCompAndIsSetReadTheSession()
         {
@@ -118,7 +118,7 @@ namespace estTests
                 } );
         }
 
-        // J16
+        // grid and list helpers
         [Fact]
         public void GridAndListHelpers()
         {
@@ -158,7 +158,7 @@ namespace estTests
             Assert.Contains( "WebForm_AutoFocus('txtFocus')", req.Body.ToString() );
         }
 
-        // J18
+        // ButtonEx
         [Fact]
         public void ButtonExChainsItsScriptsInOrder()
         {
@@ -195,7 +195,7 @@ namespace estTests
             Assert.Contains( "<input type=\"hidden\" id=\"rp$ctl00$b_AfterClick\" value=\"\"/>", strBody );
         }
 
-        // J20
+        // TextBoxEx
         [Fact]
         public void TextBoxExWritesTextAlignAndImeModeStyles()
         {
