@@ -32,14 +32,14 @@ namespace ralvatecCommCls
             g_tDes.IV = CnvToFixSizeBytes(key, g_tDes.IV.Length, 1);
         }
 
-        private static byte[] CnvToFixSizeBytes(String strIn, int size, int sift)
+        private static byte[] CnvToFixSizeBytes(String strIn, int size, int shift)
         {
             int cnt;
             byte[] byteRe = new byte[size];
 
             for (cnt = 0; cnt < size; cnt++)
             {
-                byteRe[cnt] = (byte)(strIn[cnt % strIn.Length] + sift);
+                byteRe[cnt] = (byte)(strIn[cnt % strIn.Length] + shift);
             }
 
             return byteRe;

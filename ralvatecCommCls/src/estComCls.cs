@@ -1736,7 +1736,7 @@ namespace ralvatecCommCls
         //
         // FooterMSG translation routine
         //
-        private string ToFooterMsgClss( int msgTyp )
+        private string ToFooterMsgClass( int msgTyp )
         {
             string strBuf;
             switch( msgTyp ) {
@@ -1762,7 +1762,7 @@ namespace ralvatecCommCls
         public string MkFooterMsgStr( string strMsg, int msgTyp )
         {
             string strBuf;
-            string strClass = ToFooterMsgClss( msgTyp );
+            string strClass = ToFooterMsgClass( msgTyp );
             strBuf  = "<TD id='MsgTD' align='right' vAlign='top' class='" + strClass + "'>";
             strBuf +=   "<span id='MsgID'>";
             if( strMsg.Length == 0 )
@@ -1789,7 +1789,7 @@ namespace ralvatecCommCls
         }
         public void FooterMsg( Page pg, string strMsg, int msgTyp )
         {
-            string strUser;
+            string strScript;
             string fgColor;
             string bgColor;
             switch( msgTyp ) {
@@ -1810,17 +1810,17 @@ namespace ralvatecCommCls
                     bgColor = "#FFFFCC";
                     break;
             }
-            strUser  = "<script language='javascript'>";
-            strUser += "top.footer.document.getElementById('MsgTD').style.color = '" + fgColor + "';";
-            strUser += "top.footer.document.getElementById('MsgTD').style.backgroundColor = '" + bgColor + "';";
-            strUser += "top.footer.document.getElementById('MsgID').innerHTML = '" +
+            strScript  = "<script language='javascript'>";
+            strScript += "top.footer.document.getElementById('MsgTD').style.color = '" + fgColor + "';";
+            strScript += "top.footer.document.getElementById('MsgTD').style.backgroundColor = '" + bgColor + "';";
+            strScript += "top.footer.document.getElementById('MsgID').innerHTML = '" +
                 FooterMsgEncode( strMsg ) + "';";
-            strUser += "</script>";
+            strScript += "</script>";
 
-            pg.ClientScript.RegisterStartupScript( pg.GetType(), KEY_FOOTERMSG, strUser );
+            pg.ClientScript.RegisterStartupScript( pg.GetType(), KEY_FOOTERMSG, strScript );
 
-            g_sess["FooterMsgType"] = MT_NON;
-            g_sess[KEY_FOOTERMSG] = "";
+            g_sess[estC.SES_FOOTERMSGTYPE] = MT_NON;
+            g_sess[estC.SES_FOOTERMSG] = "";
         }
 
         //
